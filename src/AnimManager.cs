@@ -70,7 +70,7 @@ public class AnimManager
 		}
 
 		// drop check
-		if(dropOwner != null && level.state == Level.State.RUN && level.playerControls[0].energy > 0)
+		if(dropOwner != null && level.state == Level.State.PLAY && level.playerControls[0].energy > 0)
 		{
 			DropCheck(dropOwner);
 		}
@@ -189,11 +189,11 @@ public class AnimManager
 		AnimTiles first = null;
 		AnimTiles prev = null;
 
-		// Builds one INCOME group per board tile, each chained to the previous one so they play in
+		// Builds one CASH_IN group per board tile, each chained to the previous one so they play in
 		// board order; the head is returned, or null when the board has no tiles.
 		foreach(Tile tile in tiles)
 		{
-			AnimTiles group = new AnimTiles(AnimTiles.ID.INCOME, new List<Tile>(){tile}, this, level);
+			AnimTiles group = new AnimTiles(AnimTiles.ID.CASH_IN, new List<Tile>(){tile}, this, level);
 			group.owner = owner;
 			group.dir = Player.Dir.RIGHT;
 			groups.Add(group);

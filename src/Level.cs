@@ -521,7 +521,7 @@ public class Level : MonoBehaviour {
     }
   }
 
-  public Vector3 TilePosition(int x, int y, float z) {
+  public Vector3 TilePosition(int x, int y, float z = 0) {
     return new Vector3(x*scale, -y*scale, z);
   }
 
