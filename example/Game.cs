@@ -138,7 +138,7 @@ namespace Example
             {
                 Text text = o.GetComponent<Text>();
                 if (text != null && text.text.Length > 0)
-                    s.Append("text ").Append(o.name).Append(": ").Append(text.text).Append(text.color == Color.gray ? " (grey)" : string.Empty).Append('\n');
+                    s.Append("text ").Append(text.text).Append(text.color == Color.gray ? " (grey)" : string.Empty).Append('\n');
                 SpriteText spriteText = o.GetComponent<SpriteText>();
                 if (spriteText != null && spriteText.text.Length > 0)
                     s.Append("spritetext ").Append(o.name).Append(": ").Append(spriteText.text.Replace("\n", " / ")).Append('\n');

@@ -180,6 +180,10 @@ public class PlayerControl
                 level.board.data.SaveStateFromBoard( level.board );
             }
 
+            // Saved for Z's undo, which pops the newest backup.
+            level.board.data.SaveStateFromBoard( level.board );
+            level.board.BackupState();
+
             player.Move( input );
             activeDir = input;
 

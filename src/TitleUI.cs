@@ -50,6 +50,7 @@ public class TitleUI : MonoBehaviour {
         // first.
         menuSlot.Setup();
         menuSlot.SetToggleText("sound ", SoundManager.sfxOn);
+        PlayerControl.autoRun = PlayerPrefs.GetInt("autoRun", 0) == 1;
         menuSlot.SetToggleText("auto run ", PlayerControl.autoRun);
         // Without a saved board, the continue item is greyed out and skipped by keyboard
         // selection.

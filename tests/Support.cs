@@ -51,6 +51,10 @@ static class Boards
 
     public static Board Model(params string[] rows) => new Board(Data(rows), false);
 
+    /// <summary>A 7 by 7 board with no match on it, the player in the middle of the bottom row.</summary>
+    public static BoardData Quiet() => Data(
+        "R B Y C R B Y", "Y C R B Y C R", "R B Y C R B Y", "Y C R B Y C R", "R B Y C R B Y", "Y C R B Y C R", "R B Y @ R B Y");
+
     public static Tile At(this Board board, int x, int y) => board.tiles[x + y * board.width];
 }
 
