@@ -504,7 +504,10 @@ public class Level : MonoBehaviour {
   public void SetLevelToBoard(bool reboot = false) {
     if (reboot) {
       DestroyGfx();
+      // The path board and the controls are rebuilt too, for a board whose size has changed.
+      pathBoard = new Match3.PathBoard(board.data.DeepCopy());
       InitGfx();
+      player0 = playerControls[0];
     }
     else {
       for (int i = 0; i < board.length; i++) {

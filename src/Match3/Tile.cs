@@ -7,6 +7,7 @@ namespace Match3
     public class Tile
     {
         [System.Flags]
+        [System.Xml.Serialization.XmlType("TileID")]
         public enum ID
         {
             NONE = 0,
