@@ -187,6 +187,17 @@ public class PlayTests
         Game.Command("wait 400");
         Assert.Equal(HandGfx.Rank.THREE, level.player0.lastRank);
         Assert.True(level.scorePanels[0].score.value >= 3 + 10, "score " + level.scorePanels[0].score.value);
+
+        // No rank pays nothing.
+        level = World.Play(Board(MatchUp), () => PlayerPrefs.SetString("rank", JsonUtility.ToJson(new HandGfx.Data
+        {
+            ids = new[] { Coin.ID.RED, Coin.ID.BLUE, Coin.ID.CYAN, Coin.ID.PINK, Coin.ID.NONE },
+            index = 4
+        })));
+        level.player0.lastRank = HandGfx.Rank.FLUSH;
+        Game.Command("up");
+        Game.Command("wait 400");
+        Assert.Equal(HandGfx.Rank.NONE, level.player0.lastRank);
     }
 
     [Fact]
@@ -213,6 +224,7 @@ public class PlayTests
         });
         Game.Command("wait 120");
         Assert.Contains("help 6, help button shown", Game.Screen());
+        Assert.Equal(level.pathButton.up.x, level.pathButton.transform.localPosition.x);
         Assert.Equal(Color.clear, level.player0.pathBoardGfx.renderer.color);
         string screen = Game.Command("help");
         Assert.Contains("help 5\n", screen + "\n");
@@ -307,6 +319,7 @@ public class PlayTests
         Assert.Equal(Coin.ID.YELLOW, saved.coins[45]);
         Assert.Equal(5, PlayerPrefs.GetInt("energy", 0));
         Assert.Equal(3, PlayerPrefs.GetInt("help", 0));
+        Assert.Equal(0, JsonUtility.FromJson<HandGfx.Data>(PlayerPrefs.GetString("rank", "")).index);
     }
 
     [Fact]

@@ -65,7 +65,6 @@ namespace UnityEngine
     public class Texture : Object
     {
         public FilterMode filterMode = FilterMode.Bilinear;
-        public int width, height;
     }
 
     public class Material : Object
@@ -78,11 +77,7 @@ namespace UnityEngine
         public Material material = new Material();
     }
 
-    public class Sprite : Object
-    {
-        public Texture texture { get; internal set; }
-        public Rect rect { get; internal set; }
-    }
+    public class Sprite : Object { }
 
     public class AudioClip : Object { }
 
@@ -119,11 +114,10 @@ namespace UnityEngine
             int height = (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23];
             string sheet = Path.GetFileName(path);
             int cell = sheet.EndsWith("-8x8") ? 8 : 16;
-            var texture = new Texture { name = sheet, width = width, height = height };
             var sprites = new List<Object>();
             for (int y = 0; y + cell <= height; y += cell)
                 for (int x = 0; x + cell <= width; x += cell)
-                    sprites.Add(new Sprite { name = sheet + "_" + sprites.Count, texture = texture, rect = new Rect(x, height - y - cell, cell, cell) });
+                    sprites.Add(new Sprite { name = sheet + "_" + sprites.Count });
             return sprites.ToArray();
         }
 

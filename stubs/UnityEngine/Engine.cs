@@ -27,14 +27,12 @@ namespace UnityStandIn
         public static int FrameCount { get; private set; }
         /// <summary>Set by Application.Quit; the host ends the run when it sees it.</summary>
         public static bool QuitRequested { get; internal set; }
-        /// <summary>The JSON file that PlayerPrefs reads and writes.</summary>
-        public static string PrefsPath { get; private set; } = "playerprefs.json";
 
         public static IReadOnlyList<GameObject> Objects => objects;
 
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
-        /// <summary>Drops every object and starts over with the prefs file at prefsPath.</summary>
+        /// <summary>Drops every object and starts over with PlayerPrefs kept in the JSON file at prefsPath.</summary>
         public static void Reset(string prefsPath)
         {
             foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
@@ -43,7 +41,6 @@ namespace UnityStandIn
             pendingScene = null;
             ActiveScene = string.Empty;
             QuitRequested = false;
-            PrefsPath = prefsPath;
             PlayerPrefs.Load(prefsPath);
             Input.Clear();
         }
@@ -153,7 +150,7 @@ namespace UnityStandIn
         }
 
         /// <summary>Calls a message by name, private ones too, as Unity does; false when there is none.</summary>
-        public static bool Send(object target, string message)
+        internal static bool Send(object target, string message)
         {
             var key = (target.GetType(), message);
             if (!messages.TryGetValue(key, out var method))

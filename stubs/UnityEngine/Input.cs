@@ -10,7 +10,7 @@ namespace UnityEngine
         Space, Escape, UpArrow, DownArrow, LeftArrow, RightArrow
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began }
 
     public struct Touch
     {

@@ -75,12 +75,7 @@ namespace UnityEngine
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
     }
 
-    public struct Rect
-    {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
+    public struct Rect { }
 
     public static class Mathf
     {

@@ -121,16 +121,13 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
-
         public Transform Find(string childName)
         {
             foreach (var c in children) if (c.gameObject.name == childName) return c;
             return null;
         }
 
-        public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
+        internal Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
 
         public Vector3 position
         {
