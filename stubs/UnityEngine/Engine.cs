@@ -115,12 +115,11 @@ namespace UnityStandIn
             pendingScene = null;
             foreach (var go in objects.ToArray())
                 if (go.transform.parent == null && !kept.Contains(go)) DestroyNow(go);
-            objects.RemoveAll(o => o.destroyed);
             building = true;
             try { scenes[name](); }
             finally { building = false; }
             ActiveScene = name;
-            foreach (var go in objects.ToArray()) if (go.transform.parent == null) AwakeTree(go);
+            foreach (var go in objects.ToArray()) if (go && go.transform.parent == null) AwakeTree(go);
             pendingOps.ForEach(op => op.isDone = true);
             pendingOps.Clear();
         }
