@@ -12,19 +12,10 @@ using Xunit;
 /// <summary>Board files, resizing and the small components, called on the example's scenes.</summary>
 public class BoardFileTests
 {
-    static void InTempFolder(Action<string> act)
-    {
-        string cwd = Directory.GetCurrentDirectory();
-        string dir = Directory.CreateTempSubdirectory().FullName;
-        Directory.SetCurrentDirectory(dir);
-        try { act(dir); }
-        finally { Directory.SetCurrentDirectory(cwd); }
-    }
-
     [Fact]
     public void SaveBoardFileAndLoadBoardFileRoundTrip()
     {
-        InTempFolder(dir =>
+        World.InTempFolder(dir =>
         {
             Level level = World.Play(Boards.Quiet());
             string before = level.board.Names();
@@ -69,7 +60,7 @@ public class BoardFileTests
     [Fact]
     public void SaveLevelBundleWritesEveryLevelAndNothingForNone()
     {
-        InTempFolder(dir =>
+        World.InTempFolder(dir =>
         {
             BoardData.SaveLevelBundle(new List<BoardData>());
             Assert.False(File.Exists(Path.Combine(dir, "bundle.xml")));

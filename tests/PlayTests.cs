@@ -338,10 +338,7 @@ public class PlayTests
         Assert.Equal(45, level.player0.player.coin.n);
         Assert.Equal(6, level.player0.energy);
 
-        string cwd = Directory.GetCurrentDirectory();
-        string dir = Directory.CreateTempSubdirectory().FullName;
-        Directory.SetCurrentDirectory(dir);
-        try
+        World.InTempFolder(dir =>
         {
             int n = MainUI.screenshotCount;
             Game.Command("key p");
@@ -349,7 +346,6 @@ public class PlayTests
             byte[] png = File.ReadAllBytes(Path.Combine(dir, "screenshot" + n + ".png"));
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
             Assert.True(File.Exists(Path.Combine(dir, "screenshot" + (n + 1) + ".png")));
-        }
-        finally { Directory.SetCurrentDirectory(cwd); }
+        });
     }
 }

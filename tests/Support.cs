@@ -92,6 +92,16 @@ static class World
 
     public static Level Level => Game.Find<Level>();
 
+    /// <summary>Runs act in a new temporary working folder, for the files the game writes there.</summary>
+    public static void InTempFolder(Action<string> act)
+    {
+        string cwd = Directory.GetCurrentDirectory();
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        Directory.SetCurrentDirectory(dir);
+        try { act(dir); }
+        finally { Directory.SetCurrentDirectory(cwd); }
+    }
+
     /// <summary>Holds an arrow (and its axis) for the frames given, then lets go.</summary>
     public static void Hold(Player.Dir dir, int frames)
     {
