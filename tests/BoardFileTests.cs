@@ -50,6 +50,29 @@ public class BoardFileTests
         Assert.Equal(level.board.At(1, 4).n, level.player0.player.coin.n);
         Assert.Equal(5, level.player0.energy);
 
+        // Growing with an offset, then with a negative one: old cells stand where the offset puts
+        // them, new cells are NONE, and one player coin stays.
+        void Grow(int width, int height, int offsetX, int offsetY)
+        {
+            int oldWidth = level.board.width, oldHeight = level.board.height;
+            string[] before = level.board.tiles.Select(t => Coin.GetNameFromId(t.coin.id)).ToArray();
+            level.ResizeBoard(width, height, offsetX, offsetY);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    int ox = x + offsetX, oy = y + offsetY;
+                    bool kept = ox >= 0 && ox < oldWidth && oy >= 0 && oy < oldHeight;
+                    Assert.Equal(kept ? before[ox + oy * oldWidth] : Coin.GetNameFromId(Coin.ID.NONE), Coin.GetNameFromId(level.board.At(x, y).coin.id));
+                }
+            Assert.Single(level.board.tiles, t => t.coin.id.HasFlag(Coin.ID.PLAYER));
+        }
+        Grow(7, 6, 1, 0);
+        Assert.Equal(level.board.At(0, 4).n, level.player0.player.coin.n);
+        Grow(9, 8, -2, -1);
+        Assert.Equal(level.board.At(2, 5).n, level.player0.player.coin.n);
+        Game.Command("right");
+        Assert.Equal(level.board.At(3, 5).n, level.player0.player.coin.n);
+
         level.ResizeBoard(2, 1);
         Assert.Equal(3, level.board.width);
         Assert.Equal(3, level.board.height);

@@ -376,11 +376,11 @@ namespace Match3
                 for(x = 0; x < newWidth; x++)
                 {
                     n = x + y * newWidth;
-                    // Index into the old layout shifted by the offset. A column past the old width
-                    // wraps into the next row, and a negative offset gives a negative index.
+                    // The old cell shifted by the offset, taken only when its column and row lie
+                    // inside the old board; every other cell is NONE.
                     int i = (x+offsetX) + ((y+offsetY) * width);
 
-                    if(i < length)
+                    if(x+offsetX >= 0 && x+offsetX < width && y+offsetY >= 0 && y+offsetY < height)
                     {
                         newCoins[n] = coins[i];
                         newTiles[n] = tiles[i];
