@@ -37,7 +37,7 @@ public class BoardFileTests
     public void ResizeBoardKeepsTheCellsAndRedraws()
     {
         Level level = World.Play(Boards.Quiet());
-        string[] old = level.board.tiles.Select(t => Coin.GetNameFromId(t.coin.id)).ToArray();
+        string[] old = level.board.Names().Split(" ");
         level.ResizeBoard(5, 5, 1, 1);
         Assert.Equal(5, level.board.width);
         Assert.Equal(25, level.tileGfxs.Length);
@@ -55,7 +55,7 @@ public class BoardFileTests
         void Grow(int width, int height, int offsetX, int offsetY)
         {
             int oldWidth = level.board.width, oldHeight = level.board.height;
-            string[] before = level.board.tiles.Select(t => Coin.GetNameFromId(t.coin.id)).ToArray();
+            string[] before = level.board.Names().Split(" ");
             level.ResizeBoard(width, height, offsetX, offsetY);
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)

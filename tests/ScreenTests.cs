@@ -108,7 +108,7 @@ public class ScreenTests
         Assert.Contains("spritetext score: 00123", screen);
         Assert.Contains("energy 4", screen);
         Assert.Contains("help 5\n", screen + "\n");
-        Assert.Equal(saved.coins.Select(Coin.GetNameFromId), level.board.tiles.Select(t => Coin.GetNameFromId(t.coin.id)));
+        Assert.Equal(string.Join(" ", saved.coins.Select(Coin.GetNameFromId)), level.board.Names());
         Assert.Equal(2, level.scorePanels[0].handGfx.cardIndex);
         Assert.Equal(new[] { Coin.ID.RED, Coin.ID.BLUE }, level.scorePanels[0].handGfx.cardIds.Take(2));
     }
