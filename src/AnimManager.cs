@@ -346,7 +346,10 @@ public class AnimManager
 	public void Kill(bool pool = true)
 	{
 		groups.ForEach(x=>x.Kill(pool));
-		gfxs.ForEach(x=>x.Kill(pool));
+		for (int i = 0; i < gfxs.Count; i++)
+		{
+			gfxs[i].Kill(pool);
+		}
 		groups.Clear();
 		gfxs.Clear();
 		if(pathPlayerLookup != null)

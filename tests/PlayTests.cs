@@ -178,15 +178,26 @@ public class PlayTests
     [Fact]
     public void TheFifthCardRanksTheHandAndPaysItsCoins()
     {
-        Level level = World.Play(Board(MatchUp), () => PlayerPrefs.SetString("rank", JsonUtility.ToJson(new HandGfx.Data
+        Action threeYellows = () => PlayerPrefs.SetString("rank", JsonUtility.ToJson(new HandGfx.Data
         {
             ids = new[] { Coin.ID.YELLOW, Coin.ID.YELLOW, Coin.ID.BLUE, Coin.ID.RED, Coin.ID.NONE },
             index = 4
-        })));
+        }));
+        Level level = World.Play(Board(MatchUp), threeYellows);
         Game.Command("up");
         Game.Command("wait 400");
         Assert.Equal(HandGfx.Rank.THREE, level.player0.lastRank);
         Assert.True(level.scorePanels[0].score.value >= 3 + 10, "score " + level.scorePanels[0].score.value);
+
+        // R while the ranked hand still flies: its Kill pays into the list being killed.
+        level = World.Play(Board(MatchUp), threeYellows);
+        Game.Command("up");
+        for (int frames = 0; !level.animManager.gfxs.Any(g => g is HandGfx) && frames < 400; frames++) Engine.Frame();
+        string before = level.board.Names();
+        Assert.Contains(level.animManager.gfxs, g => g is HandGfx);
+        Assert.Contains("energy 6", Game.Command("key r"));
+        Assert.Equal(Level.State.PLAY, level.state);
+        Assert.NotEqual(before, level.board.Names());
 
         // No rank pays nothing.
         level = World.Play(Board(MatchUp), () => PlayerPrefs.SetString("rank", JsonUtility.ToJson(new HandGfx.Data
