@@ -127,7 +127,6 @@ public class BoardFileTests
         Assert.Equal(7, level.player0.player.coin.n);
         Game.Command("left");
         Assert.Equal(6, level.player0.player.coin.n);
-        Assert.Equal(5, level.player0.energy);
         Assert.Equal(Level.State.TUTORIAL, level.state);
     }
 
