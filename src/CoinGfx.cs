@@ -164,10 +164,10 @@ public class CoinGfx : EaseGfx
       // reels.
       GameObject go = level.CreatePrefabAt(level.slotsInPrefab, coin.x, coin.y, 5);
       go.transform.SetParent(renderer.transform, true);
-      slotsInAnim = gameObject.GetComponent<Animator>();
+      slotsInAnim = go.GetComponent<Animator>();
       go = level.CreatePrefabAt(level.slotsOutPrefab, coin.x, coin.y, 5);
       go.transform.SetParent(renderer.transform, true);
-      slotsOutAnim = gameObject.GetComponent<Animator>();
+      slotsOutAnim = go.GetComponent<Animator>();
       slotsInAnim.SetTrigger(Coin.idToString[id & Coin.ID.ALL]);  // blank reel.
     }
   }

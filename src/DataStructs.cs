@@ -22,6 +22,7 @@ public class Transition : MonoBehaviour
 
 	public int count;
 	string sceneName;
+	AsyncOperation loading;
 	System.Action callback;
 
 	//--
@@ -129,9 +130,9 @@ public class Transition : MonoBehaviour
 			case State.MID:
 				{
 					// A callback has already run in OnInComplete, so it only waits a step; a scene
-					// waits until it is the active one. Both are cleared so the next request
-					// starts clean.
-					if ((sceneName != null && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == sceneName)
+					// waits until its load is done and it is the active one, even when it was
+					// active already. Both are cleared so the next request starts clean.
+					if ((sceneName != null && loading.isDone && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == sceneName)
 						|| callback != null)
 					{
 						state = State.OUT;
@@ -162,8 +163,8 @@ public class Transition : MonoBehaviour
 
 	IEnumerator LoadLevel()
 	{
-		var asyncOp = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName);
-		yield return asyncOp;
+		loading = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName);
+		yield return loading;
 	}
 }
 

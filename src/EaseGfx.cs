@@ -37,8 +37,9 @@ public class EaseGfx : Gfx
   public void SetMove(Vector3 dest, Ease ease, int frames)
   {
     this.dest = dest;
-    // The start position is read from the transform, so gameObject must be set before this runs.
-    start = gameObject.transform.localPosition;
+    // The start position is read from the transform; with no gameObject yet, as from the
+    // three-argument constructor, it is pos.
+    start = gameObject != null ? gameObject.transform.localPosition : pos;
     pos = start;
     this.ease = ease;
     steps = frames;

@@ -421,10 +421,10 @@ public class PlayerControl
             mouseDown = true;
         }
 
-        // Drags within 8 units of the top or bottom of the view are cancelled so they don't
-        // trigger moves.
+        // Drags within 8 units of the top or bottom of the view are cancelled, their locked
+        // direction with them, so they don't trigger moves.
         if( mousePos.y < -( CamCtrl.HALF_HEIGHT - 8 ) || mousePos.y > ( CamCtrl.HALF_HEIGHT - 8 ) )
-            mouseDown = false;
+            CancelSwipe();
 
         if( mouseDown )
         {

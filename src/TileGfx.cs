@@ -29,10 +29,11 @@ public class TileGfx : Gfx {
 	}
 
 	public void UpdateId() {
-		// A new armour sprite is made on each call while armour is positive, without the earlier
-		// one being released.
+		// Each overlay is made only when it is not already shown, so calling this again adds none.
 		if (tile.armour > 0) {
-			armour = Gfx.level.CreateSpriteObj(Lib.spriteLookup["armour"], new Vector3(0f, 0f, -0.5f), "Armour", "tile", gameObject.transform);
+			if (armour == null) {
+				armour = Gfx.level.CreateSpriteObj(Lib.spriteLookup["armour"], new Vector3(0f, 0f, -0.5f), "Armour", "tile", gameObject.transform);
+			}
 		}
 		else if (armour != null) {
 			Gfx.level.DestroySpriteObj(armour);
@@ -40,7 +41,7 @@ public class TileGfx : Gfx {
 		}
 
 		// Inlet markers are skipped on levels with the LOCK_TILES objective.
-		if (tile.inlet == null && (Gfx.level.boardInit.objective & BoardData.Objective.LOCK_TILES) == 0) {
+		if (tile.inlet == null && inlet == null && (Gfx.level.boardInit.objective & BoardData.Objective.LOCK_TILES) == 0) {
 			inlet = Gfx.level.CreateSpriteObj(Lib.spriteLookup["spawn-down"], new Vector3(tile.x * Gfx.level.scale, -(tile.y - 1) * Gfx.level.scale, 7), "Tiles", "inlet");
 		}
 
@@ -48,7 +49,9 @@ public class TileGfx : Gfx {
 		// refresh their status sprite here.
 		if (tile.y == Gfx.level.board.data.height - 1) {
 			if (tile.harvester) {
-				harvester = Gfx.level.CreateSpriteObj(Lib.spriteLookup["harvester"], new Vector3(tile.x * Gfx.level.scale, -(tile.y + 1) * Gfx.level.scale, 7), "Tiles", "harvester");
+				if (harvester == null) {
+					harvester = Gfx.level.CreateSpriteObj(Lib.spriteLookup["harvester"], new Vector3(tile.x * Gfx.level.scale, -(tile.y + 1) * Gfx.level.scale, 7), "Tiles", "harvester");
+				}
 			}
 			else if (harvester != null) {
 				Gfx.level.DestroySpriteObj(harvester);

@@ -81,6 +81,20 @@ public class BoardFileTests
     }
 
     [Fact]
+    public void ATileDrawnAgainKeepsOneArmourInletAndHarvester()
+    {
+        Level level = World.Play(Boards.Quiet());
+        int Shown() => Engine.Objects.Count(o => o && o.activeInHierarchy && o.GetComponent<SpriteRenderer>() is SpriteRenderer r && r.enabled);
+        TileGfx top = level.tileGfxs[0], bottom = level.tileGfxs[42];
+        top.tile.armour = 1;
+        top.UpdateId();
+        int shown = Shown();
+        top.UpdateId();
+        bottom.UpdateId();
+        Assert.Equal(shown, Shown());
+    }
+
+    [Fact]
     public void SaveLevelBundleWritesEveryLevelAndNothingForNone()
     {
         World.InTempFolder(dir =>

@@ -31,6 +31,23 @@ public class PlayTests
         Game.Command("swipe up");
         Assert.Equal(37, level.player0.player.coin.n);
         Assert.Equal(4, level.player0.energy);
+
+        // A swipe that locks left, then drags into the bottom band and is let go there: the next
+        // tap on the player moves nothing.
+        Vector3 Player() => level.player0.coinGfx.gameObject.transform.position + new Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
+        void Mouse(Vector3 at, bool button) { Engine.SetMouse(at, button); Engine.Frame(); }
+        Vector3 start = Player();
+        Mouse(start, true);
+        Mouse(start + new Vector3(-16, 0), true);
+        Mouse(new Vector3(start.x - 16, 2), true);
+        Mouse(new Vector3(start.x - 16, 2), false);
+        Game.Command("wait 60");
+        Assert.Equal(36, level.player0.player.coin.n);
+        Mouse(Player(), true);
+        Mouse(Player(), false);
+        Game.Command("wait 60");
+        Assert.Equal(36, level.player0.player.coin.n);
+        Assert.Equal(3, level.player0.energy);
     }
 
     [Fact]
@@ -173,6 +190,17 @@ public class PlayTests
         World.Hold(Player.Dir.UP, 1);
         Assert.Equal(Coin.ID.YELLOW, caged.id);
         Assert.Same(caged, level.board.At(2, 6).coin);
+    }
+
+    [Fact]
+    public void ASlotsCoinTurnsItsOwnReels()
+    {
+        string[] rows = (string[])MatchUp.Clone();
+        rows[0] = "slots+red B Y C R B Y";
+        Level level = World.Play(Board(rows));
+        CoinGfx slots = level.board.At(0, 0).coin.gfx;
+        Assert.Equal("slotsIn", slots.slotsInAnim.gameObject.name);
+        Assert.Equal("slotsOut", slots.slotsOutAnim.gameObject.name);
     }
 
     [Fact]

@@ -411,7 +411,7 @@ namespace Match3
                 n = x + (y * newWidth);
                 if(n >= newLength) n = newLength-1;
 
-                while(check.ContainsKey(n)) n--;
+                while(check.ContainsKey(n)) n = (n + newLength - 1) % newLength;
 
                 players[i] = n;
                 check[n] = true;
