@@ -232,7 +232,7 @@ public class AnimTiles
                         coinGfx.renderer.enabled = false;
                         
                         GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
-                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>() as WaitDestroyObj;
+                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
                         Animator animator = obj.GetComponent<Animator>();
@@ -248,7 +248,7 @@ public class AnimTiles
                         coinGfx.renderer.enabled = false;
                         
                         GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
-                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>() as WaitDestroyObj;
+                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
                         Animator animator = obj.GetComponent<Animator>();
@@ -366,7 +366,7 @@ public class AnimTiles
                         coinGfx.renderer.enabled = false;
 
                         GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
-                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>() as WaitDestroyObj;
+                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
                         Animator animator = obj.GetComponent<Animator>();
@@ -382,7 +382,7 @@ public class AnimTiles
                         coinGfx.renderer.enabled = false;
 
                         GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
-                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>() as WaitDestroyObj;
+                        WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
                         Animator animator = obj.GetComponent<Animator>();

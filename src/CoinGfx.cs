@@ -284,9 +284,8 @@ public class CoinGfx : EaseGfx
   public void SetMove(Move move, Player.Dir dir = Player.Dir.NONE)
   {
     this.move = move;
-    CoinGfx coinGfx = this;
-    coinGfx.start = gameObject.transform.localPosition;
-    coinGfx.pos = start;
+    start = gameObject.transform.localPosition;
+    pos = start;
     this.zIndex = 5 + coin.y * DEPTH_SORT_Z;
     dest = level.TilePosition(coin.x, coin.y, zIndex);
 
@@ -319,11 +318,10 @@ public class CoinGfx : EaseGfx
             if (coin.y == (level.board.height - 1))
             {
               // wrap under
-              CoinGfx gfx = this;
               Vector3 wrapPos = level.TilePosition(coin.x, (coin.y + 1), 5 + (coin.y + 1) * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
-              gfx.pos = wrapPos;
-              gfx.start = wrapPos;
+              pos = wrapPos;
+              start = wrapPos;
               // Recomputed because start moved; the distance is now about one tile.
               totalDistance = Vector3.Distance(start, dest);
             }
@@ -332,11 +330,10 @@ public class CoinGfx : EaseGfx
             if (coin.x == 0)
             {
               // wrap to the left
-              CoinGfx gfx = this;
               Vector3 wrapPos = level.TilePosition((coin.x - 1), coin.y, 5 + coin.y * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
-              gfx.pos = wrapPos;
-              gfx.start = wrapPos;
+              pos = wrapPos;
+              start = wrapPos;
               totalDistance = Vector3.Distance(start, dest);
             }
             break;
@@ -344,11 +341,10 @@ public class CoinGfx : EaseGfx
             if (coin.y == 0)
             {
               // wrap above
-              CoinGfx gfx = this;
               Vector3 wrapPos = level.TilePosition(coin.x, (coin.y - 1), 5 + (coin.y - 1) * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
-              gfx.pos = wrapPos;
-              gfx.start = wrapPos;
+              pos = wrapPos;
+              start = wrapPos;
               totalDistance = Vector3.Distance(start, dest);
             }
             break;
@@ -356,11 +352,10 @@ public class CoinGfx : EaseGfx
             if (coin.x == (level.board.width - 1))
             {
               // wrap to the right
-              CoinGfx gfx = this;
               Vector3 wrapPos = level.TilePosition((coin.x + 1), coin.y, 5 + coin.y * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
-              gfx.pos = wrapPos;
-              gfx.start = wrapPos;
+              pos = wrapPos;
+              start = wrapPos;
               totalDistance = Vector3.Distance(start, dest);
             }
             break;
@@ -405,7 +400,6 @@ public class CoinGfx : EaseGfx
 
   public void PlayerDeath(AnimManager manager)
   {
-    var worldPos = level.FxTilePosition(coin.x, coin.y);
     renderer.sprite = Lib.spriteLookup[coin.GetName(true)];
   }
 

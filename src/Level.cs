@@ -197,7 +197,7 @@ public class Level : MonoBehaviour {
   }
 
   public GameObject CreatePrefabAt(GameObject prefab, int x, int y, float z) {
-    GameObject newObj = Instantiate(prefab, new Vector3(), Quaternion.identity) as GameObject;
+    GameObject newObj = Instantiate(prefab, new Vector3(), Quaternion.identity);
     newObj.transform.localScale = spriteScaleVec;
     newObj.transform.parent = anchor.transform;
     newObj.transform.localPosition = new Vector3(x * scale, -y * scale, z);

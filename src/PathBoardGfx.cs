@@ -133,7 +133,6 @@ public class PathBoardGfx : EaseGfx {
 				if (current == null) {
 					if (nodes.Count == 0) {
 						renderer.color = Color.white;
-						Player player =  Gfx.level.board.players[0];
 						renderer.transform.localPosition = Gfx.level.playerControls[0].coinGfx.renderer.transform.localPosition;
 						// The stack is last in, first out, so pushing path[0] first makes it pop
 						// last, after the walk back to the start.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Match3;
 
 namespace Match3 {
     /// <summary>
@@ -983,12 +982,9 @@ namespace Match3 {
             }
 
             bool noMatch = true;
-            // Counted but never checked, so the loop ends only when every gap is filled.
-            int safety = 0;
 
             while (noMatch) {
                 noMatch = false;
-                safety++;
                 foreach (Tile t in tiles) {
                     if (t.coin == null) {
                         if (t.inlet != null) {
@@ -1005,7 +1001,7 @@ namespace Match3 {
                             }
                         }
                         else {
-                            c = SpawnCoin(t, spawnReserve);
+                            SpawnCoin(t, spawnReserve);
                         }
                     }
                 }
@@ -1038,7 +1034,7 @@ namespace Match3 {
                 if (text != String.Empty) {
                     text += ",";
                 }
-                text += String.Empty + Coin.idToString[tile.coin.id];
+                text += Coin.idToString[tile.coin.id];
             }
             return text;
         }

@@ -233,7 +233,7 @@ namespace Match3
 
 		public static BoardData EditorInit(int width, int height, int startX, int startY)
 		{
-			int x = width; int y = height; int obj = (int)BoardData.Objective.TIME_ENERGY | (int)BoardData.Objective.SCORE;
+			BoardData.Objective obj = BoardData.Objective.TIME_ENERGY | BoardData.Objective.SCORE;
 			Coin.ID[] initIds = new Coin.ID[] 
 			{
 				Coin.ID.RED,
@@ -247,8 +247,7 @@ namespace Match3
 			int[] initPlayers = new int[] { 0, width -1, width /2 };
 
 			int energy = 7;
-			BoardData d2 = new BoardData(x, y, (BoardData.Objective)obj, initIds, playIds, initPlayers, energy);
-			return d2;
+			return new BoardData(width, height, obj, initIds, playIds, initPlayers, energy);
 		}
 
         public static BoardData TutorialInit()
@@ -273,8 +272,7 @@ namespace Match3
             obj |= BoardData.Objective.TIME_ENERGY;
             obj |= BoardData.Objective.SCORE;
 
-            BoardData d = new BoardData(w, h, obj, initial.ToArray(), play, players, energy);
-            return d;
+            return new BoardData(w, h, obj, initial.ToArray(), play, players, energy);
         }
 
         public static BoardData GameInit()
