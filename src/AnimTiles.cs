@@ -14,8 +14,8 @@ public class AnimTiles
 
     public ID id;
     /// <summary>
-    /// Frame countdown for the SPIN and SHATTER phases; begin and each shatter reset it to 20, so
-    /// each phase lasts 20 Main calls.
+    /// Frame countdown for the SPIN and SHATTER phases; begin and each shatter reset it to
+    /// SPIN_DELAY or MATCH_DELAY, the Main calls that the phase lasts.
     /// </summary>
     public int count;
     /// <summary>
@@ -60,8 +60,8 @@ public class AnimTiles
     public PlayerControl owner;
     Level level;
 
-    public const int SPIN_DELAY = 20; // ms
-    public const int MATCH_DELAY = 20; // ms
+    public const int SPIN_DELAY = 20; // fixed steps
+    public const int MATCH_DELAY = 20; // fixed steps
     /// <summary>
     /// Shared across every AnimTiles. It grows with each block cashed in and resets to 0 on any
     /// coin that is not a block, so a run of blocks gives more armour collects each time.
@@ -151,7 +151,7 @@ public class AnimTiles
                     SoundManager.PlaySfx(Coin.idToString[id] + "-special", 1f);
                 }
                 matchState = MatchStates.SHATTER;
-                count = 20;
+                count = MATCH_DELAY;
                 break;
             case ID.WRAP:
                 GetCoinGfxs();
@@ -231,7 +231,7 @@ public class AnimTiles
                         // draw twice.
                         coinGfx.renderer.enabled = false;
                         
-                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
+                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, Level.COIN_Z);
                         WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
@@ -247,7 +247,7 @@ public class AnimTiles
                     {
                         coinGfx.renderer.enabled = false;
                         
-                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
+                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, Level.COIN_Z);
                         WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
@@ -308,7 +308,7 @@ public class AnimTiles
                     SoundManager.PlaySfx("skull-death", 1f);
 
                 matchState = MatchStates.SPIN;
-                count = 20;
+                count = SPIN_DELAY;
                 break;
             case ID.DROP:
                 // If another anim still holds any of these tiles, the drop is left to Main. Main
@@ -365,7 +365,7 @@ public class AnimTiles
                     {
                         coinGfx.renderer.enabled = false;
 
-                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
+                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, Level.COIN_Z);
                         WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
@@ -381,7 +381,7 @@ public class AnimTiles
                     {
                         coinGfx.renderer.enabled = false;
 
-                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, 5);
+                        GameObject obj = level.CreatePrefabAt(level.coinPrefab, coinGfx.coin.x, coinGfx.coin.y, Level.COIN_Z);
                         WaitDestroyObj wdo = obj.AddComponent<WaitDestroyObj>();
                         wdo.SetDelay(SPIN_DELAY);
 
@@ -423,7 +423,7 @@ public class AnimTiles
                 }
 
                 matchState = MatchStates.SPIN;
-                count = 20;
+                count = SPIN_DELAY;
                 break;
         }
 
@@ -750,7 +750,7 @@ public class AnimTiles
             
 
         level.Shake(0, 3);
-        count = 20;
+        count = MATCH_DELAY;
     }
 
     public void CashInShatter()
@@ -822,7 +822,7 @@ public class AnimTiles
         }
 
         level.Shake(0, 3);
-        count = 20;
+        count = MATCH_DELAY;
     }
 
     
@@ -850,7 +850,7 @@ public class AnimTiles
             {
                 if (tile.inlet == null)
                 {
-                    coinGfx.gameObject.transform.localPosition = level.TilePosition(tile.x, tile.y - 1, 5);
+                    coinGfx.gameObject.transform.localPosition = level.TilePosition(tile.x, tile.y - 1, Level.COIN_Z);
                     coinGfx.gameObject.GetComponent<Renderer>().enabled = true;
                     coinGfx.SetId(coinGfx.coin.id);
                     dropped++;

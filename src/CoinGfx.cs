@@ -74,13 +74,13 @@ public class CoinGfx : EaseGfx
   {
     this.coin = coin;
     coin.gfx = this;
-    gameObject = level.CreatePrefabAt(level.coinPrefab, coin.x, coin.y, 5);
+    gameObject = level.CreatePrefabAt(level.coinPrefab, coin.x, coin.y, Level.COIN_Z);
     renderer = gameObject.GetComponent<SpriteRenderer>();
     animator = gameObject.GetComponent<Animator>();
     moveDelay = 0;
     // Depth grows by 0.001 per row, so row 3 sits at z 5.003, behind row 2 at 5.002. This keeps
     // lower rows drawn in front without leaving the coin layer band.
-    zIndex = 5 + coin.y * DEPTH_SORT_Z;
+    zIndex = Level.COIN_Z + coin.y * DEPTH_SORT_Z;
     SetId(coin.id);
   }
 
@@ -162,10 +162,10 @@ public class CoinGfx : EaseGfx
     {
       // New reel objects are created on every call that carries SLOTS, so repeated calls stack
       // reels.
-      GameObject go = level.CreatePrefabAt(level.slotsInPrefab, coin.x, coin.y, 5);
+      GameObject go = level.CreatePrefabAt(level.slotsInPrefab, coin.x, coin.y, Level.COIN_Z);
       go.transform.SetParent(renderer.transform, true);
       slotsInAnim = go.GetComponent<Animator>();
-      go = level.CreatePrefabAt(level.slotsOutPrefab, coin.x, coin.y, 5);
+      go = level.CreatePrefabAt(level.slotsOutPrefab, coin.x, coin.y, Level.COIN_Z);
       go.transform.SetParent(renderer.transform, true);
       slotsOutAnim = go.GetComponent<Animator>();
       slotsInAnim.SetTrigger(Coin.idToString[id & Coin.ID.ALL]);  // blank reel.
@@ -244,7 +244,7 @@ public class CoinGfx : EaseGfx
 
   public void SetAtCoin()
   {
-    zIndex = 5 + coin.y * DEPTH_SORT_Z;
+    zIndex = Level.COIN_Z + coin.y * DEPTH_SORT_Z;
     gameObject.transform.localPosition = level.TilePosition(coin.x, coin.y, zIndex);
   }
 
@@ -255,7 +255,7 @@ public class CoinGfx : EaseGfx
   public virtual void SetToCoin()
   {
     SetId(coin.id);
-    zIndex = 5 + coin.y * DEPTH_SORT_Z;
+    zIndex = Level.COIN_Z + coin.y * DEPTH_SORT_Z;
     gameObject.transform.localPosition = level.TilePosition(coin.x, coin.y, zIndex);
     renderer.enabled = true;
   }
@@ -286,7 +286,7 @@ public class CoinGfx : EaseGfx
     this.move = move;
     start = gameObject.transform.localPosition;
     pos = start;
-    this.zIndex = 5 + coin.y * DEPTH_SORT_Z;
+    this.zIndex = Level.COIN_Z + coin.y * DEPTH_SORT_Z;
     dest = level.TilePosition(coin.x, coin.y, zIndex);
 
     float totalDistance = Vector3.Distance(start, dest);
@@ -318,7 +318,7 @@ public class CoinGfx : EaseGfx
             if (coin.y == (level.board.height - 1))
             {
               // wrap under
-              Vector3 wrapPos = level.TilePosition(coin.x, (coin.y + 1), 5 + (coin.y + 1) * DEPTH_SORT_Z);
+              Vector3 wrapPos = level.TilePosition(coin.x, (coin.y + 1), Level.COIN_Z + (coin.y + 1) * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
               pos = wrapPos;
               start = wrapPos;
@@ -330,7 +330,7 @@ public class CoinGfx : EaseGfx
             if (coin.x == 0)
             {
               // wrap to the left
-              Vector3 wrapPos = level.TilePosition((coin.x - 1), coin.y, 5 + coin.y * DEPTH_SORT_Z);
+              Vector3 wrapPos = level.TilePosition((coin.x - 1), coin.y, Level.COIN_Z + coin.y * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
               pos = wrapPos;
               start = wrapPos;
@@ -341,7 +341,7 @@ public class CoinGfx : EaseGfx
             if (coin.y == 0)
             {
               // wrap above
-              Vector3 wrapPos = level.TilePosition(coin.x, (coin.y - 1), 5 + (coin.y - 1) * DEPTH_SORT_Z);
+              Vector3 wrapPos = level.TilePosition(coin.x, (coin.y - 1), Level.COIN_Z + (coin.y - 1) * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
               pos = wrapPos;
               start = wrapPos;
@@ -352,7 +352,7 @@ public class CoinGfx : EaseGfx
             if (coin.x == (level.board.width - 1))
             {
               // wrap to the right
-              Vector3 wrapPos = level.TilePosition((coin.x + 1), coin.y, 5 + coin.y * DEPTH_SORT_Z);
+              Vector3 wrapPos = level.TilePosition((coin.x + 1), coin.y, Level.COIN_Z + coin.y * DEPTH_SORT_Z);
               gameObject.transform.localPosition = wrapPos;
               pos = wrapPos;
               start = wrapPos;
@@ -392,7 +392,7 @@ public class CoinGfx : EaseGfx
     SetId(coin.id);
 
     // set where the spawn is and make it visible
-    gameObject.transform.localPosition = pos = level.TilePosition(coin.x, coin.y - 1, 5 + (coin.y - 1) * DEPTH_SORT_Z);
+    gameObject.transform.localPosition = pos = level.TilePosition(coin.x, coin.y - 1, Level.COIN_Z + (coin.y - 1) * DEPTH_SORT_Z);
     renderer.enabled = true;
   }
 

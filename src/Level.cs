@@ -149,7 +149,7 @@ public class Level : MonoBehaviour {
     pathBoard = new PathBoard(boardInit.DeepCopy());
     InitGfx();
     // Energy defaults to 6 when nothing was saved, matching the value ClearBackupPrefs writes.
-    playerControls[0].SetEnergy(PlayerPrefs.GetInt("energy", 6));
+    playerControls[0].SetEnergy(PlayerPrefs.GetInt("energy", PlayerControl.ENERGY_TOTAL));
     player0 = playerControls[0];
     frameCount = 0;
     state = launchState;
@@ -311,7 +311,7 @@ public class Level : MonoBehaviour {
       bool freeCharges = PlayerPrefs.GetInt("freeCharges", 1) == 1;
       int charges = PlayerPrefs.GetInt("help", 0);
       // While free charges are on the offer is always 6, ignoring the stored count.
-      if (freeCharges) charges = 6;
+      if (freeCharges) charges = PathBoardGfx.CHARGES;
       // A cash-in ends the game with no rewind offer.
       if (state == State.CASH_IN) charges = 0;
       if (charges > 0) {
@@ -464,9 +464,9 @@ public class Level : MonoBehaviour {
   public static void ClearBackupPrefs() {
     PlayerPrefs.SetInt("cash", 0);
     PlayerPrefs.SetString("rank", string.Empty);
-    PlayerPrefs.SetInt("energy", 6);
+    PlayerPrefs.SetInt("energy", PlayerControl.ENERGY_TOTAL);
     PlayerPrefs.SetString("boardData", string.Empty);
-    PlayerPrefs.SetInt("help", 3);
+    PlayerPrefs.SetInt("help", PathBoardGfx.FREE_CHARGES);
     PlayerPrefs.SetInt("freeCharges", 1);
     PlayerPrefs.Save();
   }

@@ -59,13 +59,13 @@ public class PlayerControl
     {
         if( this.coinGfx != null )
         {
-            this.coinGfx.zIndex = 5f;
+            this.coinGfx.zIndex = Level.COIN_Z;
             this.coinGfx.playerControl = null;
         }
 
         this.coinGfx = coinGfx;
         coinGfx.playerControl = this;
-        coinGfx.zIndex = 3f;
+        coinGfx.zIndex = Level.PLAYER_Z;
 
         coinGfx.SetToCoin();
     }

@@ -21,7 +21,7 @@ public class TileGfx : Gfx {
 		// Links back so tile logic can reach this view.
 		tile.gfx = this;
 
-		renderer = Gfx.level.CreateSpriteObj(Lib.spriteLookup["tile"], new Vector3(tile.x * Gfx.level.scale, -tile.y * Gfx.level.scale, 7), "Tiles", "tile");
+		renderer = Gfx.level.CreateSpriteObj(Lib.spriteLookup["tile"], new Vector3(tile.x * Gfx.level.scale, -tile.y * Gfx.level.scale, Level.TILE_Z), "Tiles", "tile");
 		reach = Gfx.level.CreateSpriteObj(Lib.inst.shroud, new Vector3(), "Reach", "reach", renderer.transform);
 
 		gameObject = renderer.gameObject;
@@ -42,7 +42,7 @@ public class TileGfx : Gfx {
 
 		// Inlet markers are skipped on levels with the LOCK_TILES objective.
 		if (tile.inlet == null && inlet == null && (Gfx.level.boardInit.objective & BoardData.Objective.LOCK_TILES) == 0) {
-			inlet = Gfx.level.CreateSpriteObj(Lib.spriteLookup["spawn-down"], new Vector3(tile.x * Gfx.level.scale, -(tile.y - 1) * Gfx.level.scale, 7), "Tiles", "inlet");
+			inlet = Gfx.level.CreateSpriteObj(Lib.spriteLookup["spawn-down"], new Vector3(tile.x * Gfx.level.scale, -(tile.y - 1) * Gfx.level.scale, Level.TILE_Z), "Tiles", "inlet");
 		}
 
 		// Harvesters appear only on the bottom row, drawn one tile below it; bottom tiles don't
@@ -50,7 +50,7 @@ public class TileGfx : Gfx {
 		if (tile.y == Gfx.level.board.data.height - 1) {
 			if (tile.harvester) {
 				if (harvester == null) {
-					harvester = Gfx.level.CreateSpriteObj(Lib.spriteLookup["harvester"], new Vector3(tile.x * Gfx.level.scale, -(tile.y + 1) * Gfx.level.scale, 7), "Tiles", "harvester");
+					harvester = Gfx.level.CreateSpriteObj(Lib.spriteLookup["harvester"], new Vector3(tile.x * Gfx.level.scale, -(tile.y + 1) * Gfx.level.scale, Level.TILE_Z), "Tiles", "harvester");
 				}
 			}
 			else if (harvester != null) {

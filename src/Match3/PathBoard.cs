@@ -138,7 +138,7 @@ namespace Match3
 
             // After all four directions are tried the node is dropped and the next queued one is
             // taken on the following step.
-            if( current.dirCount >= 4 ) current = null;
+            if( current.dirCount >= Player.AI_DIRS.Count ) current = null;
 
             return false;
         }
