@@ -94,12 +94,12 @@ public class PathButton : MonoBehaviour {
 				if (pathBoard.path == null)
 				{
 					Player p = level.playerControls[0].player;
-					int nn = p.GetNeighbour();
+					int neighbour = p.GetNeighbour();
 					// A neighbour equal to the player's own tile means there is no target: the
 					// click is ignored and the button stays shown.
-					if (nn != p.coin.n) {
-						level.board.tiles[nn].coin.SetBomb();
-						AnimTiles at = level.animManager.GetSpecial(level.board.tiles[nn]);
+					if (neighbour != p.coin.n) {
+						level.board.tiles[neighbour].coin.SetBomb();
+						AnimTiles at = level.animManager.GetSpecial(level.board.tiles[neighbour]);
 						at.begin();
 						pathBoardGfx.charges--;
 						pathBoardGfx.SaveCharges();

@@ -237,22 +237,22 @@ public class PlayerControl
 
                 if( level.board.CheckMatch() )
                 {
-                    List<Coin> s = new List<Coin>();
-                    List<Tile> sT = new List<Tile>();
-                    List<Coin> c = new List<Coin>();
-                    List<Tile> cT = new List<Tile>();
+                    List<Coin> specials = new List<Coin>();
+                    List<Tile> spawnTiles = new List<Tile>();
+                    List<Coin> caged = new List<Coin>();
+                    List<Tile> tapped = new List<Tile>();
 
-                    bool timeBonus = level.board.ResolveMatch( sT, s, c, cT );
+                    bool timeBonus = level.board.ResolveMatch( spawnTiles, specials, caged, tapped );
                     AnimTiles matchGroup = level.animManager.MatchAnim(
-                        sT, s, c, cT, new List<Match>( level.board.matches ), flippedDir, this );
+                        spawnTiles, specials, caged, tapped, new List<Match>( level.board.matches ), flippedDir, this );
 
                     moveGroup.chain( matchGroup );
 
                     // Refilling from inlets only happens when the objective is not lock-tiles.
                     if(( objective & BoardData.Objective.LOCK_TILES ) == 0 )
                     {
-                        List<Tile> inletPaths = level.board.GetInletPaths( sT );
-                        AnimTiles dropGroup = level.animManager.CoinDrop( inletPaths, sT );
+                        List<Tile> inletPaths = level.board.GetInletPaths( spawnTiles );
+                        AnimTiles dropGroup = level.animManager.CoinDrop( inletPaths, spawnTiles );
                         matchGroup.chain( dropGroup );
                     }
 

@@ -110,29 +110,29 @@ namespace Match3 {
             List<Tile> harvList = new List<Tile>();
             for (int n = 0; n < this.length; n++) {
                 t = tiles[n];
-                int d = n % this.width;
-                int r = n / this.width;
+                int col = n % this.width;
+                int row = n / this.width;
                 
                 // assign wraps
-                if (d > 0) {
+                if (col > 0) {
                     t.left = t.wrapLeft = tiles[n - 1];
                 }
                 else {
-                    // The leftmost tile wraps to the last tile of the same row; with width 4 and r
-                    // = 1 that is index 7.
-                    t.wrapLeft = tiles[(r+1)*this.width-1];
+                    // The leftmost tile wraps to the last tile of the same row; with width 4 and
+                    // row = 1 that is index 7.
+                    t.wrapLeft = tiles[(row+1)*this.width-1];
                 }
                 
-                if (d < this.width - 1) {
+                if (col < this.width - 1) {
                     t.right = t.wrapRight = tiles[n + 1];
                 }
                 else {
-                    // The rightmost tile wraps to the first tile of its row; with width 4 and r =
-                    // 1 that is index 4.
-                    t.wrapRight = tiles[r*this.width];
+                    // The rightmost tile wraps to the first tile of its row; with width 4 and
+                    // row = 1 that is index 4.
+                    t.wrapRight = tiles[row*this.width];
                 }
                 
-                if (r > 0) {
+                if (row > 0) {
                     // The tile above is the inlet: DropCoins pulls coins down through it, and the
                     // top row has no inlet so it spawns instead.
                     t.inlet = tiles[n - this.width];
@@ -140,16 +140,17 @@ namespace Match3 {
                 }
                 else {
                     // A top-row tile wraps to the same column on the bottom row; width 4, height
-                    // 3, d = 1 gives 1 + 8 = 9.
-                    t.wrapUp = tiles[d + (this.length - this.width)];
+                    // 3, col = 1 gives 1 + 8 = 9.
+                    t.wrapUp = tiles[col + (this.length - this.width)];
                 }
                 
-                if (r < this.height - 1) {
+                if (row < this.height - 1) {
                     t.down = t.wrapDown = tiles[n + this.width];
                 }
                 else {
-                    // A bottom-row tile wraps to the same column on the top row, which is index d.
-                    t.wrapDown = tiles[d];
+                    // A bottom-row tile wraps to the same column on the top row, which is index
+                    // col.
+                    t.wrapDown = tiles[col];
                 }
 
                 if (tiles[n].harvester) {
@@ -504,7 +505,7 @@ namespace Match3 {
             sweepCount++;
             // Set when a column run crosses a tile that already belongs to a row match, so
             // CreateMatch merges the two into a junction.
-            bool specialBool = false;
+            bool junction = false;
             // start from first row on first column
             t1 = t0 = tiles[0];
             // for t1 each tile column
@@ -527,7 +528,7 @@ namespace Match3 {
                         // tile.match is read as the row match that holds this tile; the row pass
                         // must run first for junctions to form.
                         if (t1.match != null) {
-                            t1.special = specialBool = true;
+                            t1.special = junction = true;
                         }
                     }
                     else {
@@ -535,15 +536,15 @@ namespace Match3 {
                         if (t1.collect == sweepCount) {
                             matchTiles.Add(t1);
                             if (t1.match != null) {
-                                t1.special = specialBool = true;
+                                t1.special = junction = true;
                             }
 
                             // if this isn't a continuation of previous tile
                             // match is over
                             if (t2.collect != sweepCount) {
-                                CreateMatch(matchTiles, Match.Dir.VERT, specialBool);
+                                CreateMatch(matchTiles, Match.Dir.VERT, junction);
                                 matchTiles = new List<Tile>();
-                                specialBool = false;
+                                junction = false;
                             }
                         }
                     }
@@ -554,19 +555,19 @@ namespace Match3 {
                             t2.collect == sweepCount) {
                             matchTiles.Add(t2);
                             if (t2.match != null) {
-                                t2.special = specialBool = true;
+                                t2.special = junction = true;
                             }
                             if (temp.collect == sweepCount) {
                                 matchTiles.Add(temp);
                                 if (temp.match != null) {
-                                    temp.special = specialBool = true;
+                                    temp.special = junction = true;
                                 }
                             }
                         }
                         if (matchTiles.Count > 2) {
-                            CreateMatch(matchTiles, Match.Dir.VERT, specialBool);
+                            CreateMatch(matchTiles, Match.Dir.VERT, junction);
                             matchTiles = new List<Tile>();
-                            specialBool = false;
+                            junction = false;
                         }
                     }
 
@@ -936,7 +937,7 @@ namespace Match3 {
         /// </summary>
         public List<Tile> GetInletPaths(List<Tile> sources) {
             getInletCount++;
-            List<Tile> gt = new List<Tile>();
+            List<Tile> paths = new List<Tile>();
             foreach (Tile s in sources) {
                 // Marks the sources first so the walk does not add them; they are added once at
                 // the end.
@@ -945,14 +946,14 @@ namespace Match3 {
             foreach(Tile t in sources) {
                 for (Tile c = t; c != null; c = c.inlet) {
                     if (c.getCount != getInletCount) {
-                        gt.Add(c);
+                        paths.Add(c);
                         c.getCount = getInletCount;
                         }
                 }
             }
-            gt.AddRange(sources);
-            gt = gt.OrderByDescending(x => x.n).ToList();
-            return gt;
+            paths.AddRange(sources);
+            paths = paths.OrderByDescending(x => x.n).ToList();
+            return paths;
         }
 
         public List<Tile> GetMatchTiles() {
@@ -981,10 +982,10 @@ namespace Match3 {
                 t.coin = null;
             }
 
-            bool noMatch = true;
+            bool waiting = true;
 
-            while (noMatch) {
-                noMatch = false;
+            while (waiting) {
+                waiting = false;
                 foreach (Tile t in tiles) {
                     if (t.coin == null) {
                         if (t.inlet != null) {
@@ -997,7 +998,7 @@ namespace Match3 {
                                 t.inlet.coin = null;
                             }
                             else {
-                                noMatch = true;
+                                waiting = true;
                             }
                         }
                         else {

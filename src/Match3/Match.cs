@@ -64,8 +64,8 @@ namespace Match3
                 ( dir == Match.Dir.HORIZ || dir == Match.Dir.VERT ) )
             {
                 Coin coin;
-                int nS = -1; // normal
-                int nSw = -1; // swapped
+                int normalIndex = -1;
+                int swappedIndex = -1;
                 // Starting the scan at a random offset means that when several tiles qualify,
                 // which one ends up last (and wins) varies.
                 int last = XorRandom.GetInt( tiles.Count );
@@ -81,24 +81,24 @@ namespace Match3
                     // coin.
                     if( coin.swapped && !coin.reward )
                     {
-                        nSw = last;
+                        swappedIndex = last;
                         continue;
                     }
 
                     if( !coin.reward )
                     {
-                        nS = last;
+                        normalIndex = last;
                         continue;
                     }
                 }
 
-                if( nSw > -1 )
+                if( swappedIndex > -1 )
                 {
-                    tiles[ nSw ].special = true;
+                    tiles[ swappedIndex ].special = true;
                 } else
-                if( nS > -1 )
+                if( normalIndex > -1 )
                 {
-                    tiles[ nS ].special = true;
+                    tiles[ normalIndex ].special = true;
                 }
             }
 
