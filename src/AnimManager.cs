@@ -267,7 +267,6 @@ public class AnimManager
 		GameObject gameObj = GameObject.Instantiate(level.collectPrefab);
 		gameObj.transform.localScale = level.spriteScaleVec;
 		gameObj.transform.parent = level.fxAnchor.transform;
-		BoardData.Objective obj = level.board.data.objective;
 
 		Vector3 p1 = v;
 		Vector3 p2 = owner.scorePanel.collectDest;

@@ -755,7 +755,6 @@ public class AnimTiles
 
     public void CashInShatter()
     {
-        BoardData.Objective objective = level.board.data.objective;
         foreach (CoinGfx coinGfx in coinGfxs)
         {
             Coin.ID gfxId = coinGfx.coin.id & Coin.coinMask;

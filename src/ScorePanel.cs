@@ -197,7 +197,6 @@ public class ScorePanel : MonoBehaviour {
 		// Collects still in flight are saved as cash, one point each.
 		PlayerPrefs.SetInt("cash", score.value + collects.Count);
 		HandGfx.Data handData = new HandGfx.Data(handGfx);
-		string ds = JsonUtility.ToJson(handData);
-		PlayerPrefs.SetString("rank", ds);
+		PlayerPrefs.SetString("rank", JsonUtility.ToJson(handData));
 	}
 }
